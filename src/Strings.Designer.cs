@@ -401,7 +401,7 @@ namespace ELREVIA.OpcUaClientEditor {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sign.
+        ///   Looks up a localized string similar to None.
         /// </summary>
         internal static string MessageSecurityMode_1 {
             get {
@@ -410,7 +410,7 @@ namespace ELREVIA.OpcUaClientEditor {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SignAndEncrypt.
+        ///   Looks up a localized string similar to Sign.
         /// </summary>
         internal static string MessageSecurityMode_2 {
             get {
@@ -419,7 +419,7 @@ namespace ELREVIA.OpcUaClientEditor {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to None.
+        ///   Looks up a localized string similar to SignAndEncrypt.
         /// </summary>
         internal static string MessageSecurityMode_3 {
             get {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using _3S.ElreVia.Core;
-using _3S.ElreVia.DeviceObject;
 using _3S.ElreVia.DataSourcesObject;
 using _3S.ElreVia.DataSourcesObject.Provider;
 

@@ -8,7 +8,6 @@ using ELREVIA.OpcUaClientEditor.Domain;
 using ELREVIA.OpcUaClientEditor.Utilities;
 
 
-using ClientNodeExtenions = ELREVIA.OpcUaClientEditor.Domain.Extensions;
 
 namespace ELREVIA.OpcUaClientEditor.Datasources
 {

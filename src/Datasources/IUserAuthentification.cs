@@ -1,8 +1,6 @@
-using _3S.ElreVia.Controls;
 using _3S.ElreVia.Core;
 using _3S.ElreVia.DataSourcesObject;
 using _3S.ElreVia.DataSourcesObject.Provider;
-using _3S.ElreVia.DeviceObject;
 using Opc.Ua;
 using System;
 

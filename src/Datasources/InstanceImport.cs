@@ -4,6 +4,7 @@ using System.Linq;
 using _3S.ElreVia;
 using _3S.ElreVia.Core;
 using _3S.ElreVia.Core.Messages;
+using _3S.ElreVia.DataSourcesObject;
 using _3S.ElreVia.DataSourcesObject.Provider;
 using _3S.ElreVia.Utilities;
 using ELREVIA.OpcUaDataModel.Domain;
@@ -11,9 +12,7 @@ using ELREVIA.OpcUaDataModel.Domain.IecTypeMapping;
 using ELREVIA.OpcUaDataModel.Domain.OpcUaInformationModel;
 using ELREVIA.OpcUaClientEditor.Domain;
 using ELREVIA.OpcUaClientEditor.Utilities;
-using ELREVIA.OpcUaClientEditor.Utilities.Extensions;
 using Opc.Ua;
-using ClientNodeExtenions = ELREVIA.OpcUaClientEditor.Domain.Extensions;
 using ModelNodeExtensions = ELREVIA.OpcUaDataModel.Domain.OpcUaInformationModel.AddressSpaceNodeExtensions;
 
 namespace ELREVIA.OpcUaClientEditor.Datasources

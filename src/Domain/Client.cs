@@ -43,7 +43,7 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
                 if (ex is ServiceResultException srex) {
                     string errText = ClientException.LocalicateServiceResult(srex);
                     throw new ClientException(
-                        string.Format(Strings.Error_FailedToConnectToServer_ServiceResult, uriString, errText), ex);
+                        string.Format(Strings.Error_FailedToConnectToServer_ServiceResult, errText, uriString), ex);
                 }
                 if (ex is ClientException cex) {
                     throw cex;
