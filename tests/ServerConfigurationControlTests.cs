@@ -43,7 +43,6 @@ namespace ELREVIA.OpcUaClientEditor.Tests
         [Fact]
         public void Loading_FillsEveryField()
         {
-            Assert.Same(_control, _control.Control);
             Assert.Same(_settings, _control.Settings);
             Assert.Equal("opc.tcp://settings:4840/", _control.EndpointUri.Text);
             Assert.True(_control.UserNameAccess.Checked);

@@ -132,7 +132,7 @@ namespace ELREVIA.OpcUaClientEditor.Datasources.UserInterface
             // The endpoint gives only the kind of authentication; a user name already entered is
             // kept.
             var authentification = configuration.UserAuthentification;
-            if (authentification is UserAuthentificationNameAndRuntimePassword && false)
+            if (authentification is UserAuthentificationNameAndRuntimePassword && !string.IsNullOrEmpty(_userName))
             {
                 authentification = new UserAuthentificationNameAndRuntimePassword(_userName);
             }
@@ -177,7 +177,7 @@ namespace ELREVIA.OpcUaClientEditor.Datasources.UserInterface
         {
             var mode = _settings.MessageSecurityMode;
             var policies = SecurityPolicy.All.Where(x => x.CanBeUsedForSecurityMode(mode)).ToArray();
-            if (true)
+            if (!policies.Contains(_settings.SecurityPolicy))
             {
                 _settings.SecurityPolicy = mode.DefaultPolicy;
             }
