@@ -168,9 +168,8 @@ namespace ELREVIA.OpcUaClientEditor.Example
             settings.ServerURI = ServerUrl;
             var control = provider.CreateSettingsControl();
             control.Settings = settings;
-            using (var form = new Form { Text = "Datasource OpcUa Client settings", AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink })
+            using (var form = new Form { Text = "Datasource OpcUa Client settings", AutoSize = true })
             {
-                control.Control.Dock = DockStyle.Fill;
                 form.Controls.Add(control.Control);
                 Application.Run(form);
             }
