@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using ELREVIA.OpcUaClientEditor.Datasources;
+using ELREVIA.OpcUaClientEditor.Datasources.UserInterface;
 using ELREVIA.OpcUaClientEditor.Datasources.UserInterface.CreateCertificate;
 using Xunit;
 
@@ -31,26 +32,31 @@ namespace ELREVIA.OpcUaClientEditor.Tests
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
         [Fact]
-        public void DialogCreatesCertificateThatIsStoredAndListed()
+        public void SettingsControlCreatesACertificateThatIsStoredListedAndChosen()
         {
             string filename = UniqueFilename();
             string path = X509CertificateGenerator.GetFilePath(filename);
+            var settings = new ProviderSettings { MessageSecurityMode = MessageSecurityMode.Sign, SecurityPolicy = SecurityPolicy.Basic256Sha256 };
             bool okEnabled = false, messageShown = false;
             int ticks = 0;
             try
             {
-                using (var dialog = new CreateCertificateDialog())
+                using (var control = new ServerConfigurationControl { Settings = settings })
+                using (var host = new Form())
                 using (var timer = new Timer { Interval = 100 })
                 {
+                    host.Controls.Add(control);
+                    host.Show();
                     timer.Tick += (s, e) =>
                     {
-                        var other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != dialog && f.Visible);
+                        var dialog = Application.OpenForms.OfType<CreateCertificateDialog>().FirstOrDefault();
+                        var other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != dialog && f != host && f.Visible);
                         if (other != null)
                         {
                             messageShown = true;
                             other.Close();
                         }
-                        else if (++ticks == 1)
+                        else if (dialog != null && ++ticks == 1)
                         {
                             var boxes = AllControls(dialog).OfType<TextBox>().ToList();
                             boxes[1].Text = PASSWORD;
@@ -63,21 +69,22 @@ namespace ELREVIA.OpcUaClientEditor.Tests
                         }
                         else if (ticks > 300)
                         {
-                            dialog.Close();
+                            dialog?.Close();
                         }
                     };
                     timer.Start();
-                    Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                    control.CreateCertificateButton.PerformClick();
                     Assert.True(okEnabled);
                     Assert.True(messageShown);
 
                     using (var file = new X509Certificate2(path, PASSWORD))
                     {
                         Assert.True(file.HasPrivateKey);
-                        Assert.Equal(dialog.Thumbprint, file.Thumbprint);
+                        Assert.Equal(file.Thumbprint, settings.ClientCertificateThumbprint);
                     }
-                    Assert.NotNull(X509CertificateHelper.FindCertificateByThumbprint(dialog.Thumbprint, out _));
-                    Assert.Contains(X509CertificateHelper.DetermineAvailableCertificates(), c => c.Thumbprint == dialog.Thumbprint);
+                    Assert.Contains(X509CertificateHelper.DetermineAvailableCertificates(), c => c.Thumbprint == settings.ClientCertificateThumbprint);
+                    Assert.EndsWith(settings.ClientCertificateThumbprint, (string)control.ClientCertificate.SelectedItem);
+                    Assert.Equal("", control.Errors.GetError(control.ClientCertificate));
                 }
             }
             finally
