@@ -89,8 +89,9 @@ namespace ELREVIA.OpcUaClientEditor.Tests
             Assert.NotEmpty(Browse(settings, new Credentials("operator", "secret")).ToplevelVariables);
 
             var refused = Assert.IsType<ClientException>(BrowseFails(settings, new Credentials("operator", "wrong")));
-            Assert.Equal(StatusCodes.BadUserAccessDenied, Assert.IsType<ServiceResultException>(refused.InnerException).StatusCode);
-            Assert.StartsWith(Text("Error_FailedToConnectToServer_ServiceResult", "").Split('$')[0], refused.Message);
+            var refusal = Assert.IsType<ServiceResultException>(refused.InnerException);
+            Assert.Equal(StatusCodes.BadUserAccessDenied, refusal.StatusCode);
+            Assert.Equal(Text("Error_FailedToConnectToServer_ServiceResult", ClientException.LocalicateServiceResult(refusal)), refused.Message);
 
             var otherUser = Assert.IsType<ClientException>(BrowseFails(settings, new Credentials("guest", "secret")));
             Assert.Equal(Text("Error_UsernameDoesNotFitConfiguration"), otherUser.Message);
