@@ -85,9 +85,7 @@ namespace ELREVIA.OpcUaDataModel.Domain.OpcUaInformationModel
                 return informationModel.Wrap(informationModel.AddressSpace.Find(variable.DataType));
             }
 
-            var supertype = informationModel.AddressSpace
-                .GetReferences(opcNode, BrowseDirection.Inverse, ReferenceTypeIds.HasSubtype, false).FirstOrDefault();
-            return supertype == null ? null : informationModel.Wrap(informationModel.AddressSpace.Find(supertype.TargetId));
+            return informationModel.Wrap(informationModel.AddressSpace.Find(informationModel.AddressSpace.SupertypeOf(opcNode.NodeId)));
         }
 
         public IEnumerable<IAddressSpaceNode> BaseTypesOfNode(IInformationModel model, IAddressSpaceNode typeNode)

@@ -102,7 +102,10 @@ namespace Opc.Ua.Server
             }
         }
 
-        private NodeId SupertypeOf(NodeId typeId)
+        /// <summary>
+        /// The type's supertype (inverse HasSubtype), null if it has none or is unknown.
+        /// </summary>
+        public NodeId SupertypeOf(NodeId typeId)
         {
             Node node = Find(typeId);
             return node == null ? null : GetReferences(node, BrowseDirection.Inverse, ReferenceTypeIds.HasSubtype, false)
