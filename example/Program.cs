@@ -163,6 +163,11 @@ namespace ELREVIA.OpcUaClientEditor.Example
         private static int Edit(string file)
         {
             using var server = file == null ? null : new StandInServer(ServerUrl, file);
+            if (file != null)
+            {
+                InformationModelRepository.Install(file);
+            }
+
             var provider = new DatasourcesProvider();
             var settings = (ProviderSettings)provider.CreateSettings();
             settings.ServerURI = ServerUrl;
