@@ -130,6 +130,20 @@ namespace ELREVIA.OpcUaClientEditor.Tests
         }
 
         [Fact]
+        public void ModeNoneReadBackFromTheProjectConnectsWithoutSecurity()
+        {
+            foreach (var endpoint in _server.Endpoints.Where(e => e.SecurityMode != Opc.Ua.MessageSecurityMode.None))
+            {
+                endpoint.UserIdentityTokens.RemoveAll(t => t.TokenType == UserTokenType.Anonymous);
+            }
+
+            // The host reads the mode back by its Id into a new object.
+            var settings = Settings();
+            settings.MessageSecurityMode = new MessageSecurityMode { Id = MessageSecurityMode.None.Id };
+            Assert.NotEmpty(Browse(settings).ToplevelVariables);
+        }
+
+        [Fact]
         public void ConnectionFailuresAreReportedAsClientExceptions()
         {
             Assert.Equal(Text("Error_InvalidServerAddress"), BrowseFails(Settings("no address")).Message);

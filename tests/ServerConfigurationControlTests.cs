@@ -113,6 +113,18 @@ namespace ELREVIA.OpcUaClientEditor.Tests
         }
 
         [Fact]
+        public void Loading_ModeNoneReadBackFromTheProject_KeepsPolicyNone()
+        {
+            // The host reads the mode back by its Id into a new object.
+            _settings.MessageSecurityMode = new MessageSecurityMode { Id = MessageSecurityMode.None.Id };
+            _settings.SecurityPolicy = SecurityPolicy.None;
+            _control.Settings = _settings;
+
+            Assert.Equal(SecurityPolicy.None, _settings.SecurityPolicy);
+            Assert.Equal(new[] { SecurityPolicy.None }, _control.SecurityPolicyBox.Items.Cast<SecurityPolicy>());
+        }
+
+        [Fact]
         public void Checks_ShowTheirErrorAtTheirField_AndClearWhenMended()
         {
             _control.EndpointUri.Text = "no address";

@@ -43,7 +43,7 @@ namespace ELREVIA.OpcUaClientEditor.Datasources {
         /// None.
         /// </summary>
         public bool CanBeUsedForSecurityMode(MessageSecurityMode mode) =>
-            mode == MessageSecurityMode.None ? this.Equals(None) : !this.Equals(None);
+            MessageSecurityMode.None.Equals(mode) ? this.Equals(None) : !this.Equals(None);
 
         internal static bool IsSupportedSecurityPolicy(string stPolicyUri) =>
             SecurityPolicy.All.Select(secPol => secPol.Uri).Any(uri => uri == stPolicyUri);

@@ -69,7 +69,7 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
         public async Task<Exception?> Connect(IProviderCredentialsProvider credentialsProvider, Uri endpointUri, 
             ProviderSettings providerSettings, TimeSpan? operationTimeout) {
             try {
-                var useSecurity = Datasources.MessageSecurityMode.None != providerSettings.MessageSecurityMode;
+                var useSecurity = !Datasources.MessageSecurityMode.None.Equals(providerSettings.MessageSecurityMode);
                 var securityConfiguration = CreateSecurityConfiguration(useSecurity, providerSettings);
 
                 var clientConfiguration = new ApplicationConfiguration {
