@@ -1,6 +1,6 @@
 // Stand-in server for the OPC UA client stack: replaces the standard namespace-0 nodes of a real server, built
-// here with their published ids: only the folders, reference types, data types, types and modelling rules the
-// client and the sample file use.
+// here with their published ids: the built-in data types, and only the folders, reference types, other data types,
+// types and modelling rules the client and the sample file use.
 namespace Opc.Ua.Server
 {
     internal static class Namespace0
@@ -46,7 +46,14 @@ namespace Opc.Ua.Server
             (294, "UtcTime", 13),
             (14, "Guid", 24),
             (15, "ByteString", 24),
+            (16, "XmlElement", 24),
+            (17, "NodeId", 24),
+            (18, "ExpandedNodeId", 24),
+            (19, "StatusCode", 24),
+            (20, "QualifiedName", 24),
             (21, "LocalizedText", 24),
+            (23, "DataValue", 24),
+            (25, "DiagnosticInfo", 24),
             (29, "Enumeration", 24),
             (22, "Structure", 24),
             (874, "SubscriptionDiagnosticsDataType", 22),
