@@ -8,6 +8,13 @@ using ELREVIA.OpcUaClientEditor.Domain;
 using ELREVIA.OpcUaInformationModelRepository;
 using Opc.Ua;
 using Opc.Ua.Server;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
 using MessageSecurityMode = ELREVIA.OpcUaClientEditor.Datasources.MessageSecurityMode;
 
@@ -114,6 +121,9 @@ namespace ELREVIA.OpcUaClientEditor.Tests
                 settings.ClientCertificateThumbprint = certificate.Thumbprint;
                 Assert.NotEmpty(Browse(settings).ToplevelVariables);
 
+                _server.Certificate = ExpiredCertificate();
+                Assert.Equal(StatusCodes.BadCertificateTimeInvalid, ((ServiceResultException)BrowseFails(settings).InnerException).StatusCode);
+
                 settings.SecurityPolicy = SecurityPolicy.Aes256Sha256RsaPss;
                 Assert.Equal(StatusCodes.BadSecurityPolicyRejected, ((ServiceResultException)BrowseFails(settings).InnerException).StatusCode);
             }
@@ -127,6 +137,21 @@ namespace ELREVIA.OpcUaClientEditor.Tests
 
                 File.Delete(X509CertificateGenerator.GetFilePath(file));
             }
+        }
+
+        private static X509Certificate2 ExpiredCertificate()
+        {
+            var keys = new RsaKeyPairGenerator();
+            keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            var keyPair = keys.GenerateKeyPair();
+            var generator = new X509V3CertificateGenerator();
+            generator.SetSerialNumber(BigInteger.One);
+            generator.SetIssuerDN(new X509Name("CN=Server"));
+            generator.SetSubjectDN(new X509Name("CN=Server"));
+            generator.SetNotBefore(DateTime.UtcNow.AddYears(-2));
+            generator.SetNotAfter(DateTime.UtcNow.AddYears(-1));
+            generator.SetPublicKey(keyPair.Public);
+            return new X509Certificate2(generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", keyPair.Private)).GetEncoded());
         }
 
         [Fact]

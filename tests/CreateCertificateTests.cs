@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
+using _3S.ElreVia.Core.Components;
+using _3S.ElreVia.Core.Security;
 using ELREVIA.OpcUaClientEditor.Datasources;
 using ELREVIA.OpcUaClientEditor.Datasources.UserInterface;
 using ELREVIA.OpcUaClientEditor.Datasources.UserInterface.CreateCertificate;
@@ -23,6 +25,15 @@ namespace ELREVIA.OpcUaClientEditor.Tests
             public void ShowError(EEditorPosition position, string message) => Errors[position] = message;
             public void ShowSubject(string subject) { }
             public void ShowFilename(string filename) { }
+        }
+
+        /// <summary>
+        /// The host's security manager for the whole test run; it is no ISecurityManager2, so the certificates
+        /// are listed without a revocation check.
+        /// </summary>
+        [TypeGuid("{632943D6-3224-4026-827E-34BF57080222}")]
+        class SecurityManager : ISecurityManager5
+        {
         }
 
         static string UniqueFilename() =>

@@ -25,7 +25,7 @@ namespace ELREVIA.OpcUaClientEditor.Datasources
             // With no security manager, or one that is not an ISecurityManager2 or provider
             // version 2, the provider passed on is null and the revocation check below is skipped,
             // so every certificate with the right usages is listed.
-            return DetermineAvailableCertificates((((ISecurityManager2)APEnvironment.SecurityMgrOrNull)?.X509CertificateProvider as IX509CertificateProvider2), StoreName.My, StoreLocation.CurrentUser);
+            return DetermineAvailableCertificates(((APEnvironment.SecurityMgrOrNull as ISecurityManager2)?.X509CertificateProvider as IX509CertificateProvider2), StoreName.My, StoreLocation.CurrentUser);
         }
 
         /// <summary>

@@ -210,7 +210,9 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
         
         private void CertificateValidatorOnCertificateValidation(CertificateValidator sender,
             CertificateValidationEventArgs e) {
-            e.Accept = true;
+            // Untrusted servers are accepted, as AutoAcceptUntrustedCertificates says; an expired,
+            // revoked or otherwise invalid certificate is refused.
+            e.Accept = e.Error.StatusCode == StatusCodes.BadCertificateUntrusted;
         }
 
         public void Disconnect() {
@@ -271,7 +273,7 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
                         // (string)enumeration.BrowseName == "EnumValues"
                         ExtensionObject[] enmerators = (ExtensionObject[]) Session.ReadValue(ExpandedNodeId.ToNodeId(enumeration.NodeId, Session.NamespaceUris)).WrappedValue.Value;
                         var enumValues = enmerators.Select(eo => (EnumValueType)eo.Body);
-                        return enumValues.Select(evt => new EnumValue(evt.Value, evt.DisplayName.Text));
+                        return enumValues.Select(evt => new EnumValue(evt.Value, evt.DisplayName.Text)).ToArray();
                     }
                 }
             }
@@ -308,6 +310,9 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
                         return references;
                     }
                 } while (abortSource == null || !abortSource.Aborting);
+
+                // Aborted while the server still holds the rest: release its continuation point.
+                Session.BrowseNext(null, true, continuationPoint, out _, out _);
             }
             catch (Exception e) {
                 _expectionsWhileBrowsing.Add(FormatExpection(e, nodeId));

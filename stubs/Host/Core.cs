@@ -101,7 +101,7 @@ namespace _3S.ElreVia.Core.Security
         object X509CertificateProvider { get; }
     }
 
-    public interface ISecurityManager5 : ISecurityManager2
+    public interface ISecurityManager5
     {
     }
 

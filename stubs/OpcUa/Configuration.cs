@@ -99,11 +99,20 @@ namespace Opc.Ua
 
     public class CertificateValidationEventArgs : EventArgs
     {
+        internal CertificateValidationEventArgs(ServiceResult error)
+        {
+            Error = error;
+        }
+
+        public ServiceResult Error { get; }
+
         public bool Accept { get; set; }
     }
 
     /// <summary>
-    /// Asks its handlers whether to trust the server when a secure session is created.
+    /// Validates the server certificate when a secure session is created. The stand-in trusts no certificate by
+    /// itself: one outside its validity period fails with BadCertificateTimeInvalid, any other with
+    /// BadCertificateUntrusted, which AutoAcceptUntrustedCertificates accepts. The handlers decide the rest.
     /// </summary>
     public class CertificateValidator
     {
@@ -117,11 +126,24 @@ namespace Opc.Ua
             return Task.CompletedTask;
         }
 
-        internal bool AcceptsServer()
+        /// <returns>null when the server is accepted, else the failure.</returns>
+        internal ServiceResult Validate(X509Certificate2 serverCertificate)
         {
-            var e = new CertificateValidationEventArgs();
+            DateTime now = DateTime.Now;
+            ServiceResult error = serverCertificate != null
+                && (now < serverCertificate.NotBefore || now > serverCertificate.NotAfter)
+                    ? new ServiceResult(StatusCodes.BadCertificateTimeInvalid,
+                        new LocalizedText("The server certificate is outside its validity period."))
+                    : new ServiceResult(StatusCodes.BadCertificateUntrusted,
+                        new LocalizedText("The client does not trust the server certificate."));
+            if (_autoAccept && error.StatusCode == StatusCodes.BadCertificateUntrusted)
+            {
+                return null;
+            }
+
+            var e = new CertificateValidationEventArgs(error);
             CertificateValidation?.Invoke(this, e);
-            return e.Accept || _autoAccept;
+            return e.Accept ? null : error;
         }
     }
 }

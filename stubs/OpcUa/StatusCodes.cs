@@ -13,6 +13,7 @@ namespace Opc.Ua
     {
         public const uint Good = 0x00000000;
         public const uint BadCertificateInvalid = 0x80120000;
+        public const uint BadCertificateTimeInvalid = 0x80140000;
         public const uint BadCertificateUntrusted = 0x801A0000;
         public const uint BadUserAccessDenied = 0x801F0000;
         public const uint BadIdentityTokenInvalid = 0x80200000;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 
 namespace Opc.Ua.Server
 {
@@ -52,6 +53,11 @@ namespace Opc.Ua.Server
         public IDictionary<string, string> Users { get; } = new Dictionary<string, string>();
 
         public AddressSpace AddressSpace { get; }
+
+        /// <summary>
+        /// The certificate the secure endpoints present; none by default, which the client sees as untrusted only.
+        /// </summary>
+        public X509Certificate2 Certificate { get; set; }
 
         public void Dispose()
         {
@@ -109,10 +115,10 @@ namespace Opc.Ua.Server
                         "A secure endpoint needs a client certificate.");
                 }
 
-                if (!configuration.CertificateValidator.AcceptsServer())
+                ServiceResult refusal = configuration.CertificateValidator.Validate(Certificate);
+                if (refusal != null)
                 {
-                    throw new ServiceResultException(StatusCodes.BadCertificateUntrusted,
-                        "The client does not trust the server certificate.");
+                    throw new ServiceResultException(refusal.StatusCode.Code, refusal.LocalizedText.Text);
                 }
             }
 
