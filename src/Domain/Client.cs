@@ -163,8 +163,7 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
 
         public sealed class PreferredUserIdentityOrder : IComparer<UserTokenPolicy> {
             public int Compare(UserTokenPolicy x, UserTokenPolicy y) {
-                int r = ToId(x.TokenType).CompareTo(ToId(y.TokenType));
-                return r == 0 ? 0 : r;
+                return ToId(x.TokenType).CompareTo(ToId(y.TokenType));
             }
 
             public int ToId(UserTokenType x) {
@@ -200,12 +199,10 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
                 };
             }
         
-            var config = new SecurityConfiguration {
+            return new SecurityConfiguration {
                 AutoAcceptUntrustedCertificates = true,
                 ApplicationCertificate = certId
             };
-
-            return config;
         }
         
         private void CertificateValidatorOnCertificateValidation(CertificateValidator sender,
@@ -359,9 +356,9 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
         private NodeId? GetBaseType(NodeId nodeId) {
             Session.Browse(null, null, nodeId, 0, BrowseDirection.Inverse, ReferenceTypeIds.HasSubtype, true, 0,
                 out var _, out ReferenceDescriptionCollection? refs);
-            var note = refs.FirstOrDefault();
-            if (note != null) {
-                return ExpandedNodeId.ToNodeId(note.NodeId, Session.NamespaceUris);
+            var reference = refs.FirstOrDefault();
+            if (reference != null) {
+                return ExpandedNodeId.ToNodeId(reference.NodeId, Session.NamespaceUris);
             }
 
             return null;
@@ -369,9 +366,7 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
 
         public Node Root {
             get {
-                NodeId rootId = ObjectIds.ObjectsFolder;
-                Node rootNode = Session.ReadNode(rootId);
-                return rootNode;
+                return Session.ReadNode(ObjectIds.ObjectsFolder);
             }
         }
 
@@ -396,10 +391,8 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
         }
 
         public ExpandedNodeId GetNodeId(Node node) {
-            string uri = string.Empty;
-            uri = Session.NamespaceUris.GetString(node.NodeId.NamespaceIndex);
-            var xid = new ExpandedNodeId(node.NodeId, uri);
-            return xid;
+            string uri = Session.NamespaceUris.GetString(node.NodeId.NamespaceIndex);
+            return new ExpandedNodeId(node.NodeId, uri);
         }
         public bool IsVariable(Node node, out int valueRank, out IEnumerable<uint> dimensions,
             out IEnumerable<NodeId> dataType, out string typeName) {

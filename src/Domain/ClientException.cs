@@ -18,7 +18,7 @@ namespace ELREVIA.OpcUaClientEditor.Domain {
         public static string LocalicateServiceResult(ServiceResultException exception) {
             string? msg = exception.LocalizedText?.ToString();
             if (string.IsNullOrWhiteSpace(msg)) {
-                return (exception.Result).ToString();
+                return exception.Result.ToString();
             }
 
             return msg;
