@@ -175,13 +175,13 @@ namespace ELREVIA.OpcUaClientEditor.Datasources
                     stMsg += ": " + Strings.Error_Communication;
                     break;
 
-                case 0x80330000:
-                case 0x80340000:
+                case StatusCodes.BadNodeIdInvalid:
+                case StatusCodes.BadNodeIdUnknown:
                 case 0x805D0000:
                     stMsg += ": " + Strings.Error_BadNodeId;
                     break;
 
-                case 0x801A0000:
+                case StatusCodes.BadCertificateUntrusted:
                     stMsg += ": " + Strings.Error_CertificateUntrusted;
                     break;
 
