@@ -89,7 +89,7 @@ namespace ELREVIA.OpcUaClientEditor.Datasources
             String resource = "MessageSecurityMode_" + Id.ToString();
             // Falls back to the resource key itself, e.g. "MessageSecurityMode_2", when the string
             // is missing.
-            return APEnvironment.Engine.ResourceManager.GetString((typeof(Strings)), resource) ?? resource;
+            return APEnvironment.Engine.ResourceManager.GetString(typeof(Strings), resource) ?? resource;
         }
     }
 }
