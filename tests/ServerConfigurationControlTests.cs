@@ -10,8 +10,7 @@ using Xunit;
 namespace ELREVIA.OpcUaClientEditor.Tests
 {
     /// <summary>
-    /// Issue "Edit the settings": the control edits the ProviderSettings it is given, as a user
-    /// changes its fields.
+    /// The control edits the ProviderSettings it is given, as a user changes its fields.
     /// </summary>
     public sealed class ServerConfigurationControlTests : IDisposable
     {
